@@ -1,10 +1,7 @@
 using System;
 using System.Net;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
-using System.Windows.Media.Animation;
 using System;
 using System.ComponentModel;
 using System.Windows.Input;
@@ -169,7 +166,7 @@ namespace SimpleMVVMFileUpload
             }
         }
 
-        private string GetWebserviceAddress()
+        internal static string GetWebserviceAddress()
         {
             var urlAdditionThatIsRemoved = "/ClientBin/SimpleMVVMFileUpload.xap";
             // The page's own XAP address minus the ClientBin part gives the site root, so the
