@@ -66,7 +66,7 @@ public class UploadTests : IDisposable
     public void UploadToAnAddressWithNoHandlerEndsInError()
     {
         File.WriteAllText(_Folder + "/small.txt", "small");
-        var upload = new FileUpload(_App.RootVisual.Dispatcher, new Uri(_Site.Urls.First() + "/none"), new FileInfo(_Folder + "/small.txt"));
+        var upload = new FileUpload(_App.RootVisual.Dispatcher, new Uri(_Site.Urls.First() + "/none"), new FileInfo(_Folder + "/small.txt")) { ChunkSize = 4194304 };
         upload.Upload();
         WaitFor(() => upload.Status == FileUploadStatus.Error);
     }
