@@ -155,8 +155,6 @@ namespace SimpleMVVMFileUpload
         void upload_StatusChanged(object sender, EventArgs e)
         {
             FileUpload upload = sender as FileUpload;
-            // Only Complete resets the state; any other status leaves Uploading true, so the
-            // command stays disabled and the file stays selected.
             if (upload.Status == FileUploadStatus.Complete)
             {
                 SelectedFileProperty = null;
@@ -164,6 +162,8 @@ namespace SimpleMVVMFileUpload
                 // MainViewModell_VM must be set before an upload completes, or this line throws.
                 MainViewModell_VM.GetFilesCommand.Execute(null);
             }
+            else
+                Uploading = false;
         }
 
         internal static string GetWebserviceAddress()

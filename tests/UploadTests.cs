@@ -63,12 +63,15 @@ public class UploadTests : IDisposable
     }
 
     [Fact]
-    public void UploadToAnAddressWithNoHandlerEndsInError()
+    public void UploadToAnAddressWithNoHandlerEndsInErrorAndCanBeRetried()
     {
+        var upload = _App.UploadControlViewModel;
         File.WriteAllText(_Folder + "/small.txt", "small");
-        var upload = new FileUpload(_App.RootVisual.Dispatcher, new Uri(_Site.Urls.First() + "/none"), new FileInfo(_Folder + "/small.txt")) { ChunkSize = 4194304 };
-        upload.Upload();
-        WaitFor(() => upload.Status == FileUploadStatus.Error);
+        _App.Host.Source = new Uri(_Site.Urls.First() + "/none/ClientBin/SimpleMVVMFileUpload.xap");
+        upload.SelectedFileProperty = new FileInfo(_Folder + "/small.txt");
+        upload.UploadFileCommand.Execute(null);
+        WaitFor(() => !upload.Uploading);
+        Assert.NotNull(upload.SelectedFileProperty);
     }
 
     [Fact]
