@@ -129,8 +129,7 @@ namespace SimpleMVVMFileUpload
         {
             if (this.SelectedFileProperty != null)
             {
-                string uploadUrl = string.Format("{0}", GetWebserviceAddress());
-                UploadUrl = new Uri(uploadUrl, UriKind.Absolute);
+                UploadUrl = new Uri(GetWebserviceAddress(), UriKind.Absolute);
 
                 // The RootVisual dispatcher is passed so the upload can raise its events on the UI
                 // thread, where bound properties may be set.
